@@ -45,7 +45,7 @@ namespace twitrak
 
 
             /* バージョンファイルがあるURL */
-            string url_base = "http://updates.example/";
+            string url_base = "https://updates.example/";
             string url_work = "";
             string url_exe = "twitrak.exe";
             string url_exe_upgrade = "twitrak.upgrade.exe";
@@ -156,8 +156,7 @@ namespace twitrak
         /// <returns></returns>
         private static string getVersion(string url)
         {
-            var webClient = new WebClient();
-
+            using (var webClient = new WebClient())
             try
             {
                 using (var stream = webClient.OpenRead(url))
@@ -181,11 +180,10 @@ namespace twitrak
         /// <returns></returns>
         private static bool downloadExeToLocal(string url, string urlLocal)
         {
-            var webClient = new WebClient();
-
+            using (var webClient = new WebClient())
             try
             {
-                //httpからexeファイルをローカルにダウンロード
+                //httpsからexeファイルをローカルにダウンロード
                 webClient.DownloadFile(url, urlLocal);
 
                 return true;

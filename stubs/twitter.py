@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
-# Stand-in for Twitter's API (a sign-in service): twitter.py PORT CONSUMER_KEY CONSUMER_SECRET
+# Stand-in for Twitter's API (a sign-in service): twitter.py PORT KEY SECRET
 # OAuth 1.0a's PIN flow, signatures checked; prints each posted status.
-import base64, hashlib, hmac, http.server, json, re, secrets, sys
+import base64, hashlib, hmac, http.server, re, secrets, sys
 from urllib.parse import parse_qsl, quote, unquote
 
 port, key, secret = sys.argv[1:]
@@ -39,7 +39,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
             self.answer(200, "oauth_token=%s&oauth_token_secret=%s" % (new, issued[new]))
         elif path == "/1.1/statuses/update.json" and token and token not in pins:
             print(p["status"], flush=True)
-            self.answer(200, json.dumps({"text": p["status"]}))
+            self.answer(200, p["status"])
         else:
             self.answer(401, "refused")
 

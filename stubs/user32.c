@@ -1,12 +1,10 @@
-/* Stand-in for user32.dll: says what it was asked and succeeds. */
-#include <stdio.h>
-
+/* Stand-in for user32.dll: no window to show, so it only succeeds. */
 int ShowWindow(void *hWnd, int nCmdShow)
 {
-    return fprintf(stderr, "ShowWindow(%p, %d)\n", hWnd, nCmdShow) > 0;
+    return 1;
 }
 
 int SetForegroundWindow(void *hWnd)
 {
-    return fprintf(stderr, "SetForegroundWindow(%p)\n", hWnd) > 0;
+    return 1;
 }

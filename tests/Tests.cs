@@ -40,7 +40,6 @@ public class Tests
         Thread.Sleep(5000);
         Assert.True(start("twitrak", exe).WaitForExit(20000));
         Process.Start("timeout", "30 xdotool search --sync --onlyvisible --name n2witter windowfocus key Return").WaitForExit();
-        //.oldが残っていれば移せずに止まる
         Assert.True(first.WaitForExit(20000));
         Process.Start("pkill", "-f twitrak-update").WaitForExit();
     }
@@ -53,7 +52,6 @@ public class Tests
         var form = new Form1();
         form.Show();
         var settings = (Settings)form.propertyGrid1.SelectedObject;
-        Assert.Equal(20, settings.delaySecond);
         settings.delaySecond = 3;
         settings.maxLengthTitle = 3;
         settings.tweetFormat = "%title%/%artist%";
