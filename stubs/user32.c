@@ -1,4 +1,4 @@
-/* Stand-in for user32.dll: no window to show, so it only succeeds. */
+/* Stand-in for user32.dll: it only succeeds. */
 int ShowWindow(void *hWnd, int nCmdShow)
 {
     return 1;
