@@ -220,10 +220,10 @@ namespace twitrak
             // 一致するプロセスが存在した場合
             if (runningProcess != null)
             {
-                const int SW_SHOWMAXIMIZED = 1;
+                const int SW_SHOWNORMAL = 1;
 
                 // ウインドウを前面に表示します
-                ShowWindow(runningProcess.MainWindowHandle, SW_SHOWMAXIMIZED);
+                ShowWindow(runningProcess.MainWindowHandle, SW_SHOWNORMAL);
                 SetForegroundWindow(runningProcess.MainWindowHandle);
 
                 return false;
