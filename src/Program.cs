@@ -41,7 +41,7 @@ namespace twitrak
 
         private static bool Update()
         {
-            string cpath = System.Windows.Forms.Application.StartupPath.ToString();
+            string cpath = System.Windows.Forms.Application.StartupPath;
 
 
             /* バージョンファイルがあるURL */
