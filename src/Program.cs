@@ -206,7 +206,7 @@ namespace twitrak
         {
             // 実行中のプロセスを取得します
             var currentProcess = Process.GetCurrentProcess();
-            var path = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(),
+            var title = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(),
                                                                             typeof(AssemblyTitleAttribute), false)).Title;
 
             // 同一プロセス以外で、名前が一致するものを取得します
