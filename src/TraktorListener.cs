@@ -50,7 +50,7 @@ namespace twitrak
 
             var data = "";
             var buffer = new char[4096];
-            for (int read; (read = reader.Read(buffer, 0, 4096)) > 0 && Active; )
+            for (int read; (read = reader.Read(buffer, 0, buffer.Length)) > 0 && Active; )
             {
                 data += new string(buffer, 0, read);
                 //コメントヘッダが切れていたら続きを待つ
